@@ -1,0 +1,9 @@
+namespace ObneRia.Nop.EntitySettings.MarkerInterfaces
+{
+    /// <summary>
+    /// Marks a settings class whose properties are stored per entity.
+    /// </summary>
+    public interface IEntitySettings
+    {
+    }
+}
