@@ -1,3 +1,4 @@
+using System.Drawing;
 using System.Globalization;
 using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.DependencyInjection;
@@ -18,6 +19,8 @@ public class PageSettings : IEntitySettings, ISettings
     public int PageSize { get; set; } = 10;
 
     public string Title { get; set; } = "default";
+
+    public Color Accent { get; set; } = Color.Red;
 }
 
 public class Product : BaseEntity
@@ -139,15 +142,16 @@ public class EntitySettingsTests
     [Fact]
     public async Task InstallDefaultSettings_AddsTheGlobalValuesThatAreMissing_AndKeepsExistingOnes()
     {
-        await StartAsync(services => services.AddSingleton(new PageSettings { PageSize = 20, Title = null }));
+        await StartAsync(services => services.AddSingleton(new PageSettings { PageSize = 20, Title = null, Accent = Color.Blue }));
         await Service.SetSettingAsync("PageSettings.PageSize", 7, EntityType.Product, 1);
 
         await Installer.InstallDefaultSettingsForEntitiesAsync<PageSettings, Product>(new[] { new Product { Id = 1 }, new Product { Id = 2 } }, EntityType.Product);
 
-        Assert.Equal(4, (await Service.GetEntitySettingsAsync(EntityType.Product)).Count);
+        Assert.Equal(6, (await Service.GetEntitySettingsAsync(EntityType.Product)).Count);
         Assert.Equal(7, await Service.GetEntitySettingByKeyAsync<int>("PageSettings.PageSize", EntityType.Product, 1));
         Assert.Equal(20, await Service.GetEntitySettingByKeyAsync<int>("PageSettings.PageSize", EntityType.Product, 2));
         Assert.Equal("", await Service.GetEntitySettingByKeyAsync<string>("PageSettings.Title", EntityType.Product, 2));
+        Assert.Equal(Color.Blue, (await Service.LoadEntitySettingsAsync<PageSettings>(EntityType.Product, 2)).Accent);
     }
 
     [Fact]

@@ -57,7 +57,7 @@ namespace ObneRia.Nop.EntitySettings.Services.Install
                         // A null global value is stored as an empty string.
                         var valueStr = entityProperty.GetValue(entitySettingsHelper, null) ?? "";
 
-                        var converter = TypeDescriptor.GetConverter(typeof(T));
+                        var converter = TypeDescriptor.GetConverter(valueStr.GetType());
 
                         var value = converter.ConvertToInvariantString(valueStr);
 
