@@ -26,7 +26,7 @@ namespace ObneRia.Nop.EntitySettings.Database
         {
             return new List<string>
             {
-                "SS_ES_EntitySetting"
+                Constants.ENTITY_SETTING_TABLE_NAME
             };
         }
     }

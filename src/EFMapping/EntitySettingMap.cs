@@ -11,7 +11,7 @@ namespace ObneRia.Nop.EntitySettings.EFMapping
         {
             // The table name must match the entry in GetTablesToDrop, or uninstalling leaves this
             // table behind.
-            builder.ToTable("SS_ES_EntitySetting");
+            builder.ToTable(Constants.ENTITY_SETTING_TABLE_NAME);
             builder.HasKey(x => x.Id);
 
             // Called after the key and table are set, so the base class hook can add further
