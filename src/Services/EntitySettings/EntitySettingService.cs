@@ -70,7 +70,7 @@ namespace ObneRia.Nop.EntitySettings.Services.EntitySettings
         public async Task<IList<Domain.EntitySetting>> GetEntitySettingsAsync(EntityType entityType)
         {
             return await this._entitySettingRepository.Table
-                .Where(setting => (int)setting.EntityType == (int)entityType)
+                .Where(setting => setting.EntityType == entityType)
                 .OrderBy(setting => setting.Key)
                 .ToListAsync();
         }
@@ -372,7 +372,7 @@ namespace ObneRia.Nop.EntitySettings.Services.EntitySettings
             return await this._staticCacheManager.GetAsync(key: cacheKey, acquire: async () =>
             {
                 var entityTypeEntitySettings = await this._entitySettingRepository.Table
-                    .Where(setting => (int)setting.EntityType == (int)entityType)
+                    .Where(setting => setting.EntityType == entityType)
                     .OrderBy(setting => setting.Key)
                     .ToListAsync();
 
