@@ -205,7 +205,7 @@ namespace ObneRia.Nop.EntitySettings.Services.EntitySettings
         {
             var properties = typeof(T).GetProperties();
 
-            var entityIds = new List<int>();
+            var entitySettingIds = new List<int>();
 
             var allEntityTypeEntitySettings = await GetAllEntitySettingsCachedForEntityTypeAsync(entityType);
 
@@ -213,22 +213,22 @@ namespace ObneRia.Nop.EntitySettings.Services.EntitySettings
             {
                 var key = typeof(T).Name + "." + prop.Name;
 
-                var key1 = key.Trim().ToLowerInvariant();
+                var normalizedKey = key.Trim().ToLowerInvariant();
 
-                if (allEntityTypeEntitySettings.ContainsKey(key1))
+                if (allEntityTypeEntitySettings.ContainsKey(normalizedKey))
                 {
-                    var entitySetting = allEntityTypeEntitySettings[key1].FirstOrDefault(x => x.EntityId == entityId);
+                    var entitySetting = allEntityTypeEntitySettings[normalizedKey].FirstOrDefault(x => x.EntityId == entityId);
 
                     if (entitySetting != null)
                     {
-                        entityIds.Add(entitySetting.Id);
+                        entitySettingIds.Add(entitySetting.Id);
                     }
                 }
             }
 
             // Reloading by id skips any setting removed since the cache was built, as missing ids
             // are dropped from the result.
-            var settingsToDelete = await GetEntitySettingsAsync(entityIds.ToArray());
+            var settingsToDelete = await GetEntitySettingsAsync(entitySettingIds.ToArray());
 
             foreach (var settingToDelete in settingsToDelete)
             {
