@@ -30,43 +30,43 @@ namespace ObneRia.Nop.EntitySettings.Services.Install
             where TE : BaseEntity
         {
             // One resolved settings instance supplies the global values for every entity.
-            var entitySettingsHelper = EngineContext.Current.Resolve<T>();
+            var globalSettings = EngineContext.Current.Resolve<T>();
 
             foreach (var entity in entities)
             {
-                var entityProperties = typeof(T).GetProperties();
+                var properties = typeof(T).GetProperties();
 
-                foreach (var entityProperty in entityProperties)
+                foreach (var property in properties)
                 {
                     // Only properties with both a getter and a setter become settings.
-                    if (!entityProperty.CanRead || !entityProperty.CanWrite)
+                    if (!property.CanRead || !property.CanWrite)
                     {
                         continue;
                     }
 
                     // The key has the form "<settings type>.<property>", for example "T.PageSize".
-                    var key = typeof(T).Name + "." + entityProperty.Name;
+                    var key = typeof(T).Name + "." + property.Name;
 
-                    var entitySetting = await _entitySettingService.GetEntitySettingByKeyAsync<string>(key, entityType, entity.Id, null);
+                    var storedValue = await _entitySettingService.GetEntitySettingByKeyAsync<string>(key, entityType, entity.Id, null);
 
-                    if (entitySetting is null)
+                    if (storedValue is null)
                     {
                         // Stored keys are trimmed and lower-cased, so "T.PageSize" is saved as
                         // "t.pagesize".
                         key = key.Trim().ToLowerInvariant();
                         // A null global value is stored as an empty string.
-                        var valueStr = entityProperty.GetValue(entitySettingsHelper, null) ?? "";
+                        var value = property.GetValue(globalSettings, null) ?? "";
 
-                        var converter = TypeDescriptor.GetConverter(valueStr.GetType());
+                        var converter = TypeDescriptor.GetConverter(value.GetType());
 
-                        var value = converter.ConvertToInvariantString(valueStr);
+                        var valueStr = converter.ConvertToInvariantString(value);
 
                         var setting = new EntitySetting()
                         {
                             EntityType = entityType,
                             EntityId = entity.Id,
                             Key = key,
-                            Value = value
+                            Value = valueStr
                         };
 
                         // Inserts are made without clearing the cache; the cache is cleared once
@@ -93,11 +93,11 @@ namespace ObneRia.Nop.EntitySettings.Services.Install
 
         private async Task DeleteEntitySettingsByEntityTypeAsync(EntityType entityType)
         {
-            var productSettings = await _entitySettingService.GetEntitySettingsAsync(entityType);
+            var entitySettings = await _entitySettingService.GetEntitySettingsAsync(entityType);
 
-            foreach (var productSetting in productSettings)
+            foreach (var entitySetting in entitySettings)
             {
-                await _entitySettingService.DeleteSettingAsync(productSetting, true);
+                await _entitySettingService.DeleteSettingAsync(entitySetting, true);
             }
 
             // The cache is cleared after all deletes so no removed value can still be read from
